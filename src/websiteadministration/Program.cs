@@ -173,7 +173,7 @@ namespace websiteadministration
                             oSite.Stop();
                             log_to_file(String.Format("websiteadministration: after stopping {0}", oSite.Name));
 
-                            if (oSite.Name == "VelvodexWareWeb" || oSite.Name =="VelvodexVGPlus")
+                            if (oSite.Name == "VelvodexWareWeb" || oSite.Name =="VelvodexPLUSVG")
                             {
 
                                 log_to_file(String.Format("websiteadministration: before removing {0}", oSite.Name));

@@ -105,6 +105,17 @@ namespace websiteadministration.Tests
         }
 
         [Fact]
+        public void DeleteRemovesTheSiteThatCreateAdded()
+        {
+            WriteConfig("VelvodexWareWeb=*:8080:");
+            Assert.Equal(0, Run("create"));
+            Assert.NotNull(VisualGroups(Site("VelvodexPLUSVG")));
+            Assert.Equal(0, Run("delete"));
+            Assert.Null(Site("VelvodexPLUSVG"));
+            Assert.NotNull(Site("VelvodexWareWeb"));
+        }
+
+        [Fact]
         public void RemoveCurrentRemovesTheApplicationAndThePool()
         {
             WriteConfig("Default Web Site=*:80:");
