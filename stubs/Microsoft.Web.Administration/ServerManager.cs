@@ -36,7 +36,7 @@ namespace Microsoft.Web.Administration
 
     public class ElementCollection<T> : IEnumerable<T>
     {
-        protected readonly XElement parent;
+        private readonly XElement parent;
         private readonly string tag;
         private readonly Func<XElement, T> wrap;
         private readonly Func<T, XElement> unwrap;
@@ -74,7 +74,6 @@ namespace Microsoft.Web.Administration
         public Site Add(string name, string physicalPath, int port)
         {
             Site site = AddElement(new XAttribute("name", name),
-                new XAttribute("id", parent.Elements("site").Select(s => (int?)s.Attribute("id") ?? 0).DefaultIfEmpty().Max() + 1),
                 new XElement("bindings", new XElement("binding", new XAttribute("protocol", "http"), new XAttribute("bindingInformation", "*:" + port + ":"))));
             site.Applications.Add("/", physicalPath);
             return site;
