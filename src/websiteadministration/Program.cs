@@ -225,7 +225,7 @@ namespace websiteadministration
 
                                 if (oBinding.EndPoint != null && String.Compare(oBinding.Protocol, "http", true) == 0 && oBinding.EndPoint.Port == 80)
                                 {
-                                    // If SwyxwareWeb already exist... no problem
+                                    // If VelvodexWareWeb already exist... no problem
                                     if (String.Compare(oSite.Name, "VelvodexWareWeb", true) == 0)
                                         break;
                                     else
@@ -298,7 +298,7 @@ namespace websiteadministration
             bool defaultapppoolfound = false;
             string appfoundname = String.Empty;
             string icfilepath;
-            bool swywarewebfound = false;
+            bool velvodexwarewebfound = false;
             icfilepath = getinstallationpath();
 
             try
@@ -350,7 +350,7 @@ namespace websiteadministration
                             {
                                 pos = 9;
                                 if (String.Compare(oSite.Name, "VelvodexWareWeb", true) == 0)
-                                    swywarewebfound = true;
+                                    velvodexwarewebfound = true;
                                 foreach (Microsoft.Web.Administration.Binding oBinding in oSite.Bindings)
                                 {
                                     pos = 10;
@@ -396,7 +396,7 @@ namespace websiteadministration
                         {
                             pos = 999;
                             //check if VelvodexWareWeb exist
-                            if (false == swywarewebfound)
+                            if (false == velvodexwarewebfound)
                             {
                                     foundname = "VelvodexWareWeb";
                             }
@@ -427,7 +427,7 @@ namespace websiteadministration
                             {
                                 foreach (Microsoft.Web.Administration.Site oSite in iisManager1.Sites)
                                 {
-                                    if (swywarewebfound == false && String.Compare(oSite.Name, "VelvodexWareWeb", true) == 0 || swywarewebfound == true && String.Compare(oSite.Name, "VelvodexPLUSVG", true) == 0)
+                                    if (velvodexwarewebfound == false && String.Compare(oSite.Name, "VelvodexWareWeb", true) == 0 || velvodexwarewebfound == true && String.Compare(oSite.Name, "VelvodexPLUSVG", true) == 0)
                                     {
                                         log_to_file(String.Format("websiteadministration: Going to add new application with name \"/VisualGroups\" and path {0} on port 80", icfilepath + "\\iisfiles"));
                                         oSite.Applications.Add("/VisualGroups", icfilepath + "\\iisfiles").ApplicationPoolName = "VelvodexPLUSVisualGroupsAppPool";
