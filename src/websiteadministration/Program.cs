@@ -305,7 +305,7 @@ namespace websiteadministration
             {
                 log_to_file(String.Format("websiteadministration: Start creating  website from position {0} ", orgpos));
 
-                bool createapplicationpool = false;
+                bool applicationpoolfound = false;
                 bool checkexist = false;
                 using (Microsoft.Web.Administration.ServerManager iisManager = new Microsoft.Web.Administration.ServerManager())
                 {
@@ -320,7 +320,7 @@ namespace websiteadministration
                             pos = 4;
                             if (String.Compare(ap.Name, "VelvodexPLUSVisualGroupsAppPool", true) == 0)
                             {
-                                createapplicationpool = true;
+                                applicationpoolfound = true;
                                 ap.Enable32BitAppOnWin64 = true;
                             }
                             if (String.Compare(ap.Name, "DefaultAppPool", true) == 0)
@@ -331,7 +331,7 @@ namespace websiteadministration
                         }
 
                         pos = 1000;
-                        if (false == createapplicationpool)
+                        if (false == applicationpoolfound)
                         {
                             pos = 5;
                             Microsoft.Web.Administration.ApplicationPool oApplicationPool = iisManager.ApplicationPools.Add("VelvodexPLUSVisualGroupsAppPool");
