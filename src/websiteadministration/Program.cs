@@ -297,9 +297,9 @@ namespace websiteadministration
             string foundname = String.Empty;
             bool defaultapppoolfound = false;
             string appfoundname = String.Empty;
-            string icfilepath;
+            string instpath;
             bool velvodexwarewebfound = false;
-            icfilepath = getinstallationpath();
+            instpath = getinstallationpath();
 
             try
             {
@@ -380,7 +380,7 @@ namespace websiteadministration
                                     {
                                         oSite.Applications.Remove(appfordelete);
                                     }
-                                    oSite.Applications.Add("/VisualGroups", icfilepath + "\\iisfiles").ApplicationPoolName = "VelvodexPLUSVisualGroupsAppPool";
+                                    oSite.Applications.Add("/VisualGroups", instpath + "\\iisfiles").ApplicationPoolName = "VelvodexPLUSVisualGroupsAppPool";
                                     break;
                                 }
                             }
@@ -405,7 +405,7 @@ namespace websiteadministration
                                     foundname = "VelvodexPLUSVG";
                             }
                             Microsoft.Web.Administration.Site newSite = iisManager.Sites.Add(foundname,
-                            icfilepath + "\\iisfileswithonlyonefile", 80);
+                            instpath + "\\iisfileswithonlyonefile", 80);
                             pos = 1999;
 
                                 foundname = "VelvodexWareWeb";
@@ -429,15 +429,15 @@ namespace websiteadministration
                                 {
                                     if (velvodexwarewebfound == false && String.Compare(oSite.Name, "VelvodexWareWeb", true) == 0 || velvodexwarewebfound == true && String.Compare(oSite.Name, "VelvodexPLUSVG", true) == 0)
                                     {
-                                        log_to_file(String.Format("websiteadministration: Going to add new application with name \"/VisualGroups\" and path {0} on port 80", icfilepath + "\\iisfiles"));
-                                        oSite.Applications.Add("/VisualGroups", icfilepath + "\\iisfiles").ApplicationPoolName = "VelvodexPLUSVisualGroupsAppPool";
+                                        log_to_file(String.Format("websiteadministration: Going to add new application with name \"/VisualGroups\" and path {0} on port 80", instpath + "\\iisfiles"));
+                                        oSite.Applications.Add("/VisualGroups", instpath + "\\iisfiles").ApplicationPoolName = "VelvodexPLUSVisualGroupsAppPool";
                                         iisManager1.CommitChanges();
                                     }
                                 }
                                 iisManager1.CommitChanges();
                             }
                    
-                            newSite.Applications.Add("/VisualGroups", icfilepath + "\\iisfiles").ApplicationPoolName = "VelvodexPLUSVisualGroupsAppPool";
+                            newSite.Applications.Add("/VisualGroups", instpath + "\\iisfiles").ApplicationPoolName = "VelvodexPLUSVisualGroupsAppPool";
 
                         }
                         else
