@@ -131,7 +131,6 @@ namespace websiteadministration
 
             int orgcount;
             orgcount = 100;
-            string name = "";
             try
             {
                 log_to_file(String.Format("websiteadministration: Start deleting website from position {0} ", orgcount));
@@ -507,7 +506,6 @@ namespace websiteadministration
         private static bool remove_current_installation()
         {
             int pos = 100;
-            string foundname = String.Empty;
             bool result = true;
             log_to_file(String.Format("websiteadministration: remove_current_installation()"));
 
