@@ -117,7 +117,7 @@ namespace websiteadministration
                 return Assembly.LoadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "websiteadministration.Microsoft.Web.Administration.dll"));
             }
             Environment.Exit(-2);
-            return Assembly.LoadFile("path to the library");
+            return null;
         }
 
 
